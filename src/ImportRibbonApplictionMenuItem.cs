@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using WELNEVEL.Framework.Rawe.Core;
-using Lorravex.BusinessProtocol.Framework;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows;
 using System.Windows.Data;
 using WELNEVEL.SystemEx.Localization.XamlMarkupExtension;

@@ -110,7 +110,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
            _mapView.MapClick += MapView_MapClick;
 
            (MenuControl.GetMenuControl(typeof(ThemesVisibilityMenuBtn)).Control 
-              as Microsoft.Windows.Controls.Ribbon.RibbonCheckBox)
+              as System.Windows.Controls.Ribbon.RibbonCheckBox)
                  .SetBinding(ToggleButton.IsCheckedProperty,
                     new Binding("IsThemeLayerVisible") { Source = _model,
                                                          Mode = BindingMode.TwoWay });

@@ -1,5 +1,5 @@
 using WELNEVEL.Framework.Rawe.Core;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows;
 using System.Windows.Data;
 using WELNEVEL.SystemEx.Localization.XamlMarkupExtension;

@@ -49,7 +49,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             };
 
 
-            ExternalWPF.RunThemeHistoryAction(action, addToList: true, useState: true, forceRefresh: false);
+            ExternalWPF.RunThemeHistoryAction(action, addToHistory: true, useCache: true, themeSelectionChangedHandlerEnabled: false);
             _logger.Trace("End");
 
         }
@@ -81,7 +81,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                         ThemeType = ExternalWPF.ThemeTypeEnum
                     };
                 }
-                ExternalWPF.RunThemeHistoryAction(action, addToList: true, useState: true, forceRefresh: false);
+                ExternalWPF.RunThemeHistoryAction(action, addToHistory: true, useCache: true, themeSelectionChangedHandlerEnabled: false);
             }
             else
             {
@@ -93,7 +93,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                     Document = documentName,
                     ThemeType = ExternalWPF.ThemeTypeEnum
                 };
-                ExternalWPF.RunThemeHistoryAction(action, addToList: true, useState: true, forceRefresh: false);
+                ExternalWPF.RunThemeHistoryAction(action, addToHistory: true, useCache: true, themeSelectionChangedHandlerEnabled: false);
             }
             _logger.Trace("End");
         }

@@ -16,8 +16,6 @@ using NLog;
 using WELNEVEL.Framework.Rawe.Core;
 using WELNEVEL.SystemEx.Localization;
 using WELNEVEL.SystemEx.WPF;
-using WELNEVEL.Utils.Extensions;
-using WELNEVEL.SystemEx.Storage;
 using WELNEVEL.LORRAVEX.Plugins.ThemesLib;
 using System.Windows.Navigation;
 
@@ -311,6 +309,8 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 				// The script object is assigned once MEF has supplied it. The exception is logged
 				// and rethrown, so composition of this part fails.
 				webBrowser.ObjectForScripting = this._scriptObjectHelper;
+				// ThemesModel is imported after the XAML bindings were made, so they are told of it.
+				PropertyChanged.Raise(() => ThemesModel);
 			}
 			catch (Exception ex)
 			{

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Windows.Controls;
 using WELNEVEL.Framework.Rawe.Core;
 using WELNEVEL.LORRAVEX.Plugins;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Data;
 using System.Windows.Controls.Primitives;
 using NLog;

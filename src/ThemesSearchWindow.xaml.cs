@@ -13,9 +13,6 @@ using WELNEVEL.MapSuiteEx;
 using WELNEVEL.SystemEx.Localization;
 using WELNEVEL.SystemEx.Localization.XamlMarkupExtension;
 using WELNEVEL.SystemEx.WPF;
-using WELNEVEL.SystemEx.WPF.Map.Layers;
-using WELNEVEL.LORRAVEX.Themes.Classes;
-using WELNEVEL.LORRAVEX.Plugins.MappingPlugin;
 
 namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 {
@@ -201,6 +198,8 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             {
                 ThemesModel.PropertyChanged +=
                     new System.ComponentModel.PropertyChangedEventHandler(ThemeModel_PropertyChanged);
+                // The model is imported after the XAML bindings were made, so they are told of it.
+                this.Raise(() => ThemesModel);
             }
             catch (Exception ex)
             {
@@ -309,7 +308,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                     {
                         // The row's theme is made active before SelectRow, so the regid is
                         // selected while that theme is active.
-                        this.ThemesModel.SelectActiveThemeByName(Convert.ToString(this.ThemesModel.CurrentRow["thmName"]), suppressThemeMapVisiblityCheck:false);
+                        this.ThemesModel.SelectActiveThemeByName(Convert.ToString(this.ThemesModel.CurrentRow["thmName"]), selectionChangedHandlerEnabled: false);
                         this.ThemesModel.SelectRow(currentRowRegID, true);
                     }
                     else if (this.ThemesModel.SearchScope == SearchScopeEnum.ActiveThemeSearch)
@@ -321,7 +320,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                         if (this.ThemesModel.CurrentRow != null)
                         {
                             // Harbour rows are selected in the theme named "info".
-                            this.ThemesModel.SelectActiveThemeByName("info", suppressThemeMapVisiblityCheck: false);
+                            this.ThemesModel.SelectActiveThemeByName("info", selectionChangedHandlerEnabled: false);
                             this.ThemesModel.SelectRow(currentRowRegID, true);
                         }
                     }
