@@ -321,7 +321,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                 {
                     // A new HarbourEquipment instance is created before the fields are built,
                     // which replaces any facility choices made earlier.
-                    _harbourtEquipment = new HarbourEquipment(_properties.LorravexInfoPictogra);
+                    HarbourEquipment = new HarbourEquipment(_properties.LorravexInfoPictogra);
                     string equipmentFields = HarbourEquipment.CreateFields();
                     // This joins the harbour list to its reg rows on HAVNE_ID. It adds a constant
                     // thmName of "info" and one column per facility from HarbourEquipment.
