@@ -18,7 +18,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesLib
             _mdbFile = mdbFile;
         }
 
-        internal OdbcConnection Connect()
+        private OdbcConnection Connect()
         {
             var connection = Environment.GetEnvironmentVariable("THEMES_MDB_ODBC") ?? DEFAULT_CONNECTION;
             return new OdbcConnection(connection.Replace("{0}", _mdbFile));

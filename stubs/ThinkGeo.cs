@@ -29,7 +29,6 @@ namespace ThinkGeo.MapSuite.Core
 
     public class PointShape : BaseShape
     {
-        public PointShape() { }
         public PointShape(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
@@ -42,24 +41,23 @@ namespace ThinkGeo.MapSuite.Core
         }
     }
 
-    public class LineShape : BaseShape
+    /// <summary>A shape given by its vertices: a line, or the outer ring of an area.</summary>
+    public abstract class VertexShape : BaseShape
     {
-        public LineShape() { }
-        public LineShape(IEnumerable<Vertex> vertices) { Vertices = new Collection<Vertex>(vertices.ToList()); }
-        public Collection<Vertex> Vertices { get; } = new Collection<Vertex>();
+        protected VertexShape(IEnumerable<Vertex> vertices) { Vertices = new Collection<Vertex>(vertices.ToList()); }
+        public Collection<Vertex> Vertices { get; }
 
-        internal override double DistanceTo(double x, double y) => SegmentsDistance(Vertices, false, x, y);
-        internal override BaseShape Projected(Projection projection) => new LineShape(Vertices.Select(v => projection.ConvertToExternalProjection(v.X, v.Y)));
+        protected IEnumerable<Vertex> ProjectedVertices(Projection projection) => Vertices.Select(v => projection.ConvertToExternalProjection(v.X, v.Y));
 
         /// <summary>Nearest distance from (x, y) to the segments between the vertices; closed joins the last to the first.</summary>
-        internal static double SegmentsDistance(IList<Vertex> vs, bool closed, double x, double y)
+        protected double SegmentsDistance(bool closed, double x, double y)
         {
+            if (Vertices.Count == 1) return new PointShape(Vertices[0].X, Vertices[0].Y).DistanceTo(x, y);
             double best = double.PositiveInfinity;
-            if (vs.Count == 1) return new PointShape(vs[0].X, vs[0].Y).DistanceTo(x, y);
-            int segments = closed ? vs.Count : vs.Count - 1;
+            int segments = closed ? Vertices.Count : Vertices.Count - 1;
             for (int i = 0; i < segments; i++)
             {
-                Vertex a = vs[i], b = vs[(i + 1) % vs.Count];
+                Vertex a = Vertices[i], b = Vertices[(i + 1) % Vertices.Count];
                 double dx = b.X - a.X, dy = b.Y - a.Y, len = dx * dx + dy * dy;
                 double t = len == 0 ? 0 : Math.Max(0, Math.Min(1, ((x - a.X) * dx + (y - a.Y) * dy) / len));
                 best = Math.Min(best, new PointShape(a.X + t * dx, a.Y + t * dy).DistanceTo(x, y));
@@ -68,15 +66,21 @@ namespace ThinkGeo.MapSuite.Core
         }
     }
 
-    /// <summary>An area: its outer ring only.</summary>
-    public class PolygonShape : BaseShape
+    public class LineShape : VertexShape
     {
-        public PolygonShape() { }
-        public PolygonShape(IEnumerable<Vertex> vertices) { Vertices = new Collection<Vertex>(vertices.ToList()); }
-        public Collection<Vertex> Vertices { get; } = new Collection<Vertex>();
+        public LineShape(IEnumerable<Vertex> vertices) : base(vertices) { }
 
-        internal override double DistanceTo(double x, double y) => Contains(x, y) ? 0 : LineShape.SegmentsDistance(Vertices, true, x, y);
-        internal override BaseShape Projected(Projection projection) => new PolygonShape(Vertices.Select(v => projection.ConvertToExternalProjection(v.X, v.Y)));
+        internal override double DistanceTo(double x, double y) => SegmentsDistance(false, x, y);
+        internal override BaseShape Projected(Projection projection) => new LineShape(ProjectedVertices(projection));
+    }
+
+    /// <summary>An area: its outer ring only.</summary>
+    public class PolygonShape : VertexShape
+    {
+        public PolygonShape(IEnumerable<Vertex> vertices) : base(vertices) { }
+
+        internal override double DistanceTo(double x, double y) => Contains(x, y) ? 0 : SegmentsDistance(true, x, y);
+        internal override BaseShape Projected(Projection projection) => new PolygonShape(ProjectedVertices(projection));
 
         private bool Contains(double x, double y)
         {
@@ -115,12 +119,10 @@ namespace ThinkGeo.MapSuite.Core
         public string ColumnName { get; }
     }
 
-    /// <summary>Features kept in order, each also under its key.</summary>
+    /// <summary>Features kept in order. Their keys are not kept: nothing here looks a feature up by its key.</summary>
     public class GeoCollection<T> : Collection<T>
     {
-        private readonly Dictionary<string, T> _byKey = new Dictionary<string, T>();
-        public void Add(string key, T item) { _byKey.Add(key, item); Add(item); }
-        protected override void ClearItems() { _byKey.Clear(); base.ClearItems(); }
+        public void Add(string key, T item) => Add(item);
     }
 
     /// <summary>A conversion from the features' internal SRS to the map's (external) SRS.</summary>
@@ -152,26 +154,20 @@ namespace ThinkGeo.MapSuite.Core
         protected virtual void DrawCore(GeoCanvas canvas, Collection<SimpleCandidate> labelsInAllLayers) { }
     }
 
-    public abstract class FeatureLayer : Layer
+    public class InMemoryFeatureLayer : Layer
     {
-        protected FeatureLayer() { QueryTools = new QueryTools(this); }
+        public InMemoryFeatureLayer() { QueryTools = new QueryTools(this); }
         public FeatureSource FeatureSource { get; } = new FeatureSource();
         public ZoomLevelSet ZoomLevelSet { get; } = new ZoomLevelSet();
         public QueryTools QueryTools { get; }
-        internal abstract IEnumerable<Feature> AllFeatures { get; }
-    }
-
-    public class InMemoryFeatureLayer : FeatureLayer
-    {
         public Collection<FeatureSourceColumn> Columns { get; } = new Collection<FeatureSourceColumn>();
         public GeoCollection<Feature> InternalFeatures { get; } = new GeoCollection<Feature>();
-        internal override IEnumerable<Feature> AllFeatures => InternalFeatures;
     }
 
     public class QueryTools
     {
-        private readonly FeatureLayer _layer;
-        internal QueryTools(FeatureLayer layer) { _layer = layer; }
+        private readonly InMemoryFeatureLayer _layer;
+        internal QueryTools(InMemoryFeatureLayer layer) { _layer = layer; }
 
         /// <summary>
         /// The features nearest to the target (in the map's SRS, through the source's open
@@ -182,7 +178,7 @@ namespace ThinkGeo.MapSuite.Core
             IEnumerable<string> returningColumnNames, double searchRadius, DistanceUnit unitOfSearchRadius)
         {
             var projection = _layer.FeatureSource.Projection;
-            var found = from f in _layer.AllFeatures
+            var found = from f in _layer.InternalFeatures
                         let shape = projection != null && projection.IsOpen ? f.Shape.Projected(projection) : f.Shape
                         let distance = shape.DistanceTo(targetShape.X, targetShape.Y)
                         where distance <= searchRadius
