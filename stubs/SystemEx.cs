@@ -35,7 +35,7 @@ namespace WELNEVEL.SystemEx.Localization
         public abstract string Resource { get; }
         public abstract ITranslationProvider Provider { get; }
 
-        public static string Localise(string key) => new T().Provider.Translate(key);
+        public static string Localise(string key) => Translator.Localise(typeof(T), key);
     }
 
     internal static class Translator
