@@ -22,6 +22,9 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesLib
         /// <summary>Raised when the application's visual theme type changes.</summary>
         public static event EventHandler<ThemeChangedEventArgs> ThemeChanged;
 
+        /// <summary>The host tells of the application's new visual theme type: raises ThemeChanged.</summary>
+        public static void ChangeTheme(ThemeType theme) => ThemeChanged?.Invoke(null, new ThemeChangedEventArgs { Theme = theme });
+
         private readonly LoaderMDB _loader;
 
         public Theme(string folder, string themesBaseDirectory, int defaultSrs, ThemeInfo themeInfo)

@@ -1,5 +1,5 @@
 // The example host: plays the host application's part, and no more, to start the Themes plug-in.
-// Usage: ThemesExample <themes base folder>  (the folder that holds Themes, gtheme and guibasics)
+// Usage: ThemesExample <themes base folder> [map key]  (the folder that holds Themes, gtheme and guibasics)
 using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using WELNEVEL.Framework.Rawe.Core;
 using WELNEVEL.LORRAVEX.Commons;
+using WELNEVEL.LORRAVEX.Plugins.ThemesLib;
 using WELNEVEL.LORRAVEX.Plugins.ThemesPlugin;
 
 namespace ThemesExample
@@ -43,6 +44,11 @@ namespace ThemesExample
                 else
                     group.Items.Add(menuControl.Control);
             }
+            // The application's part: its visual theme.
+            var kadastras = new RibbonCheckBox { Label = "Kadastras" };
+            kadastras.Checked += (s, e) => Theme.ChangeTheme(ThemeType.Kadastras);
+            kadastras.Unchecked += (s, e) => Theme.ChangeTheme(ThemeType.Europos);
+            group.Items.Add(kadastras);
 
             var controlManager = container.GetExportedValue<IControlManager>();
             var themeWindow = container.GetExportedValue<ThemeWindow>();
@@ -55,7 +61,21 @@ namespace ThemesExample
             DockPanel.SetDock(ribbon, Dock.Top);
             DockPanel.SetDock(themeWindow, Dock.Left);
             DockPanel.SetDock(searchWindow, Dock.Right);
-            foreach (var element in new UIElement[] { ribbon, themeWindow, searchWindow, (UIElement)container.GetExportedValue<IMapView>() })
+            var mapView = container.GetExportedValue<IMapView>();
+            if (args.Length > 1)
+            {
+                // The map catalogue's part: it publishes the metadata of the map given by its key.
+                var mapProperties = new MenuItem { Header = "Map properties" };
+                mapProperties.Click += (s, e) =>
+                {
+                    var metadata = new PluginEvent("WELNEVEL.LORRAVEX.Plugins.MapCatalogPlugin:MapMetadata");
+                    metadata.Data["mapKey"] = metadata.Data["mapDatasetName"] = args[1];
+                    metadata.Data["currentScale"] = metadata.Data["referenceScale"] = 50000d;
+                    container.GetExportedValue<IEventManager>().RaiseEvent(null, metadata);
+                };
+                mapView.AddContextMenuItem(mapProperties);
+            }
+            foreach (var element in new UIElement[] { ribbon, themeWindow, searchWindow, (UIElement)mapView })
                 layout.Children.Add(element);
             app.Run(new Window { Title = "Themes example host", Width = 1280, Height = 800, Content = layout });
         }
