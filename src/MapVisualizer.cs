@@ -236,10 +236,10 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         }
         
         // The projection is set after loading, so it follows the SRS of the newly active theme. It
-        // also runs when loading failed, and the layer is still made visible.
+        // also runs when loading failed, and the layer still follows the model's visibility.
         UpdateProjection();
 
-        _activeThemeLayer.IsVisible = true;
+        _activeThemeLayer.IsVisible = _model.IsThemeLayerVisible;
         Refresh();
      }
      

@@ -42,7 +42,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         
         public event EventHandler OnPoiCreated;
 
-        private ObservableCollection<ThemeInfo> _themeInfos;
+        private ObservableCollection<ThemeInfo> _themeInfos = new ObservableCollection<ThemeInfo>();
         public string GlobalThemeFolder
         {
             get { return Path.Combine(_properties.ThemesBaseDirectory, "gtheme"); }
@@ -188,10 +188,10 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                     switch (_generalProperties.BaseUnit)
                     {
                         // Both branches and the fallback turn the stored proximity into meters.
-                        // Only the Miles branch uses a library conversion, and its result is
-                        // rounded to whole meters.
+                        // A nautical mile is 1852 meters. Only the Miles branch uses a library
+                        // conversion, and its result is rounded to whole meters.
                         case BaseUnits.NauticalMiles:
-                            return _searchProximity*1000;
+                            return _searchProximity*1852;
 
                         case BaseUnits.Miles:
                             int  miles = (int)Math.Round(DistanceConverter.MilesToMeters(_searchProximity));
@@ -278,7 +278,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             catch (Exception e)
             {
                 // A failed load is logged but not rethrown, so ThemeInfos keeps its previous
-                // value, which is null before the first successful load.
+                // value, which is an empty list before the first successful load.
                 logger.ErrorException(string.Format("LoadInstaledThemes {0} {1} encoding {2}", _properties.ThemesDirectory, GetUserThemePath, _properties.ThemeFileEncoding), e);
             }
         }
@@ -695,6 +695,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                                           WaypointType = WaypointTypeEnum.ePoi, 
                                           IsShared = true, 
                                           Description = description, 
+                                          Name = name,
                                           SRS=pnt.SRS
                                         };
             // The point keeps the SRS of the shape it came from and is not reprojected.
