@@ -179,7 +179,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             else
             {
                 //only one color is used
-                int? colorIdx = colorset.FirstOrDefault();
+                int? colorIdx = colorset.Select(c => (int?)c).FirstOrDefault();
                 var regColor = colorIdx.HasValue ? ThemesPluginProperties.GetColorFromIndex(colorIdx.Value) : ThemesPluginProperties.GetDefault_REG_COLOR();
                 pointStyleColor = new PointStyle(PointSymbolType.Square,
                     new GeoSolidBrush(GeoColor.FromArgb(200, regColor)),

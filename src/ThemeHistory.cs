@@ -49,7 +49,8 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 
         public void AddPageToCache(ThemeHistoryAction action, string page)
         {
-            _queue.Enqueue(action.Key);
+            if (!_themeCache.ContainsKey(action.Key))
+                _queue.Enqueue(action.Key);
             _themeCache[action.Key] = page;
             if (_themeCache.Count > CACHE_SIZE)
             {

@@ -175,10 +175,9 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                     // need to read 6432 node
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(THM_REG_NAME_6432))
                     {
-                        // A missing key leaves the empty string. A key that has no Path value
-                        // gives null, because GetValue returns null for an absent value.
+                        // A missing key, or a key that has no Path value, leaves the empty string.
                         if (key != null)
-                            retVal = (string)key.GetValue(THM_REG_KEY);
+                            retVal = (string)key.GetValue(THM_REG_KEY, string.Empty);
                     }
                 }
                 else
@@ -186,7 +185,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(THM_REG_NAME))
                     {
                         if (key != null)
-                            retVal = (string)key.GetValue(THM_REG_KEY);
+                            retVal = (string)key.GetValue(THM_REG_KEY, string.Empty);
                     }
                 }
             }
