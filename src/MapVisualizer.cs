@@ -417,11 +417,11 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
            // The search tolerance is the world length of the diagonal between screen points (0,0)
            // and (4,4), about 5.66 pixels. At 10 map meters per pixel that is about 57 m.
            ScreenPointF ULScreenPoint = new ScreenPointF(0, 0);
-           ScreenPointF lorravexPointScreen = new ScreenPointF(SEARCH_TOLERANCE_SCREEN,
-                                                             SEARCH_TOLERANCE_SCREEN);
+           ScreenPointF LRScreenPoint = new ScreenPointF(SEARCH_TOLERANCE_SCREEN,
+                                                         SEARCH_TOLERANCE_SCREEN);
 
            double searchTolerance = ExtentHelper.GetWorldDistanceBetweenTwoScreenPoints(_mapView.CurrentExtent,
-              ULScreenPoint, lorravexPointScreen, _mapView.ScreenWidth, _mapView.ScreenHeight, 
+              ULScreenPoint, LRScreenPoint, _mapView.ScreenWidth, _mapView.ScreenHeight, 
                  GeographyUnit.Meter, DistanceUnit.Meter);
 
            Collection<Feature> outFeatures;
@@ -489,7 +489,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
      private void CreatePoi()
      {
         TPointShape p = (TPointShape)_needle.GetValue(MapCanvas.PositionProperty);
-        ((ThinkGeo.MapSuite.Core.PointShape)p).ProjectMe(p.SRS, 4326);
+        p.ProjectMe(p.SRS, 4326);
         p.SRS = 4326;
         _model.CreatePoi(p, _needle.PlaceLabel, _needle.PlaceLabel);
      }
