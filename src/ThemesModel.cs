@@ -194,8 +194,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
                             return _searchProximity*1852;
 
                         case BaseUnits.Miles:
-                            int  miles = (int)Math.Round(DistanceConverter.MilesToMeters(_searchProximity));
-                            return miles;
+                            return (int)Math.Round(DistanceConverter.MilesToMeters(_searchProximity));
                     }
                 }
                 // Without general properties, or for any other unit, the value is multiplied by
@@ -255,7 +254,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             try
             {
                 // the default encoding is ansi
-                Encoding encoding = Encoding.GetEncoding(28591);
+                Encoding encoding = Encoding.GetEncoding(ThemesPluginProperties.DEFAULT_THEME_FILE_ENCODING_CODE);
                 // A zero setting keeps the default encoding. An encoding that cannot be created is
                 // logged, and loading goes on with the default.
                 if (_properties.ThemeFileEncoding != 0)
@@ -781,7 +780,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             {
                 var msg = string.Format(ATranslator<TH>.Localise("EXPORT_ZIP_FILE_ERROR"), e.Message);
                 MessageBox.Show(msg, ATranslator<TH>.Localise("EXPORT_ZIP_FILE_ERROR_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                logger.WarnException( string.Format("Export current theme failed") , e);
+                logger.WarnException("Export current theme failed", e);
             }
         }
 
