@@ -196,8 +196,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         {
             try
             {
-                ThemesModel.PropertyChanged +=
-                    new System.ComponentModel.PropertyChangedEventHandler(ThemeModel_PropertyChanged);
+                ThemesModel.PropertyChanged += ThemeModel_PropertyChanged;
                 // The model is imported after the XAML bindings were made, so they are told of it.
                 this.Raise(() => ThemesModel);
             }
@@ -368,7 +367,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         }
 
         public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(string), typeof(ThemesSearchWindow), new FrameworkPropertyMetadata((string)null, FrameworkPropertyMetadataOptions.Inherits));
+            DependencyProperty.Register("Title", typeof(string), typeof(ThemesSearchWindow), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
         public System.Windows.Media.Imaging.BitmapSource Icon
         {
@@ -381,7 +380,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         }
 
         public static readonly DependencyProperty IconProperty =
-            DependencyProperty.Register("Icon", typeof(System.Windows.Media.Imaging.BitmapSource), typeof(ThemesSearchWindow), new FrameworkPropertyMetadata((System.Windows.Media.Imaging.BitmapSource)null, FrameworkPropertyMetadataOptions.Inherits));
+            DependencyProperty.Register("Icon", typeof(System.Windows.Media.Imaging.BitmapSource), typeof(ThemesSearchWindow), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
         public bool CanUserClose
         {
@@ -420,7 +419,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         private void ProximityIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The text payload is only a token. What matters is whether the drop ends as a Move.
-            DataObject dragData = new DataObject(DataFormats.Text.ToString(), "1");
+            DataObject dragData = new DataObject(DataFormats.Text, "1");
             // DoDragDrop blocks until the drop finishes. The pivot is set only for a Move result.
             var drgEff = DragDrop.DoDragDrop(_mapVisualizer.SearchPivot, dragData, DragDropEffects.Move);
             if (drgEff == DragDropEffects.Move) //If dragging results in a Move
