@@ -30,9 +30,9 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             {
                 // Direct cast, so a non-null item that is not a ThemesModel throws
                 // InvalidCastException.
-                var account = (ThemesModel)item;
+                var model = (ThemesModel)item;
 
-                switch (account.SearchScope)
+                switch (model.SearchScope)
                 {
                     case SearchScopeEnum.PlaceNamesSearch:
                         return PlacenameSearchDataGridTemplate;

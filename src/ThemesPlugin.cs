@@ -60,20 +60,20 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
             {
                 // NotifyEvent acts only on this event name.
                 _eventManager.RegisterEvent(this, MAP_METADATA);
-                _model.OnPoiCreated += _visualizer_OnPoiCreated;
+                _model.OnPoiCreated += _model_OnPoiCreated;
                 // Each as-cast yields null when the control is absent or of another type. The next
                 // dereference then throws, and the catch logs and rethrows.
                 ImportRibbonApplictionMenuItem importMenuItem = MenuControl.GetMenuControl(typeof(ImportRibbonApplictionMenuItem)) as ImportRibbonApplictionMenuItem;
                 importMenuItem.ImportMenuItem.Command = _themeWindow.ImportCurrentThemeCmd;
                 ExportRibbonApplictionMenuItem exportMenuItem = MenuControl.GetMenuControl(typeof(ExportRibbonApplictionMenuItem)) as ExportRibbonApplictionMenuItem;
                 exportMenuItem.ExportMenuItem.Command = _themeWindow.ExportCurrentThemeCmd;
-                ShowSearchWindowToggle open = MenuControl.GetMenuControl(typeof(ShowSearchWindowToggle)) as ShowSearchWindowToggle;
-                RibbonToggleButton rb      = open.Control as RibbonToggleButton;
-                rb.Command               = _themeSearchWindow.ToggleWindowVisibleCommand;
+                ShowSearchWindowToggle openSearchWindowToggle = MenuControl.GetMenuControl(typeof(ShowSearchWindowToggle)) as ShowSearchWindowToggle;
+                RibbonToggleButton rbSearchWindow = openSearchWindowToggle.Control as RibbonToggleButton;
+                rbSearchWindow.Command = _themeSearchWindow.ToggleWindowVisibleCommand;
                 // The two-way binding keeps the toggle checked exactly while the window is
                 // visible, whichever side changes it. PropertyChanged pushes each click to the
                 // source at once.
-                rb.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsWindowVisible") { Source = _themeSearchWindow, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+                rbSearchWindow.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsWindowVisible") { Source = _themeSearchWindow, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
 
                 ShowThemesWindowToggle openThemeWindowToggle = MenuControl.GetMenuControl(typeof(ShowThemesWindowToggle)) as ShowThemesWindowToggle;
                 RibbonToggleButton rbThemeWindow = openThemeWindowToggle.Control as RibbonToggleButton;
@@ -130,7 +130,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
         /// <summary>
         /// Republishes every created point of interest as a new-route event that carries no data.
         /// </summary>
-        private void _visualizer_OnPoiCreated(object sender, EventArgs e)
+        private void _model_OnPoiCreated(object sender, EventArgs e)
         {
             PluginEvent pe = new PluginEvent(PUBLISHED_MESSAGE_NEW_ROUTE);
             _eventManager.RaiseEvent(this, pe);
