@@ -387,8 +387,8 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 		}
 		private string GenerateRegPage(int regid)
 		{
-			RegistrationPageProducer rlpp = new RegistrationPageProducer(this.ThemesModel.ActiveTheme, regid, _properties.ThemeFileEncoding, GetCssType(), _properties.ThemesBaseDirectory);
-			return rlpp.HTMLDoc;
+			RegistrationPageProducer rpp = new RegistrationPageProducer(this.ThemesModel.ActiveTheme, regid, _properties.ThemeFileEncoding, GetCssType(), _properties.ThemesBaseDirectory);
+			return rpp.HTMLDoc;
 		}
 
 		/// <summary>
@@ -398,7 +398,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 		public void RunThemeHistoryAction(ThemeHistoryAction action, bool addToHistory, bool useCache, bool themeSelectionChangedHandlerEnabled)
 		{
 			string page;
-			string origA_name;
+			string documentName;
 			try
 			{
 				if (this.ThemesModel.IsActive)
@@ -458,11 +458,11 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 						case ThemeHistoryAction.ActionType.Document:
 							// A document such as "page.htm#sec" loads "page.htm" and keeps "sec"
 							// in part. Only the text between the first and second '#' is kept.
-							origA_name = action.Document;//htm file that has to be opened
+							documentName = action.Document;//htm file that has to be opened
 							if (action.Document.Contains('#'))
 							{
 								var strs = action.Document.Split('#');
-								origA_name = strs[0];
+								documentName = strs[0];
 								part = strs[1];
 							}
 							if (useCache) { page = _history.GetPageFromCache(action); }
@@ -475,7 +475,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 								if(action.Theme.Equals("gtheme")) {
 								    globalBoolean = true;
 								}
-								page = GenerateDocumentPage(origA_name, globalBoolean);
+								page = GenerateDocumentPage(documentName, globalBoolean);
 							}
 							
 							if (string.IsNullOrWhiteSpace(page))
@@ -538,8 +538,7 @@ namespace WELNEVEL.LORRAVEX.Plugins.ThemesPlugin
 		private string GenerateMapDetailPage(string mapKey)
 		{
 			MapPropertiesPageProducer mapProp = new MapPropertiesPageProducer(_properties.ThemesBaseDirectory, GetCssType());
-			string mapPage = mapProp.HandlePage(mapKey);
-			return mapPage;
+			return mapProp.HandlePage(mapKey);
 		}
 		
 		private void webBrowser_LoadCompleted(object sender, NavigationEventArgs e)
